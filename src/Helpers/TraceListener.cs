@@ -1,0 +1,20 @@
+using Microsoft.Exchange.WebServices.Data;
+namespace ExchangeCloudConnector.Helpers
+{
+    class TraceListener: ITraceListener
+    {
+        public void Trace(string traceType, string traceMessage)
+        {
+            CreateXMLTextFile(traceType, traceMessage.ToString());
+        }
+        /// <summary>
+        /// Trace output goes to the NLog debug log; no file is written.
+        /// </summary>
+        private void CreateXMLTextFile(string traceType, string traceContent)
+        {
+            var logger = NLog.LogManager.GetCurrentClassLogger();
+            logger.Debug(traceContent);
+        }
+        
+    }
+}
