@@ -5,7 +5,7 @@ using System.Web.Mvc;
 using ExchangeCloudConnector.Factories;
 using StructureMap;
 
-[assembly: WebActivator.PostApplicationStartMethod(typeof(ExchangeCloudConnector.IoC), "Initialize")]
+[assembly: System.Web.PreApplicationStartMethod(typeof(ExchangeCloudConnector.App_Start.StructuremapMvc), "Start")]
 
 namespace ExchangeCloudConnector
 {

@@ -11,7 +11,7 @@ namespace ExchangeCloudConnector.ApiModels
 			}
 		}
 
-		public static ApiFlag TryParse(string value)
+		public static ApiFlag TryParse(this string value)
 		{
 			switch (value)
 			{

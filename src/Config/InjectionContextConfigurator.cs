@@ -17,7 +17,7 @@ namespace ExchangeCloudConnector.Config
 				);
 
 			ObjectFactory.Configure(c => c
-				.For<ILoggerWrapper>()
+				.For<LoggerWrapper>()
 				.Use(x => new LoggerWrapper(LogManager.GetLogger("Global"))));
 
 			var configuration = ObjectFactory.GetInstance<SiteConfiguration>();

@@ -11,7 +11,7 @@ namespace ExchangeCloudConnector.Config
         protected override IController GetControllerInstance(RequestContext requestContext, Type controllerType)
         {
             if (controllerType == null)
-                return null;
+                return base.GetControllerInstance(requestContext, controllerType);
 
             try
             {

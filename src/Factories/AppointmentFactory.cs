@@ -63,5 +63,50 @@ namespace ExchangeCloudConnector.Factories
                 ConcreteAppointment = appointment
             };
     	}
+
+        /// <summary>
+        /// Sets each given New* value on the wrapped appointment, the only object that Update
+        /// saves; the flags are always written, as BuildFromAddBookingRequest writes Impromptu.
+        /// </summary>
+        public virtual void CopyUpdatesFromEditBookingRequest(AppointmentWrapper appointmentWrapper, EditBookingRequest editBookingRequest)
+        {
+            var appointment = appointmentWrapper.ConcreteAppointment;
+
+            if (editBookingRequest.NewStartTime.HasValue)
+            {
+                appointment.Start = editBookingRequest.NewStartTime.Value;
+            }
+
+            if (editBookingRequest.NewEndTime.HasValue)
+            {
+                appointment.End = editBookingRequest.NewEndTime.Value;
+            }
+
+            if (editBookingRequest.NewPurpose != null)
+            {
+                appointment.Subject = editBookingRequest.NewPurpose;
+            }
+
+            if (editBookingRequest.NewNotes != null)
+            {
+                appointment.Body = new MessageBody(BodyType.Text, editBookingRequest.NewNotes);
+            }
+
+            SetStringProperty(appointment, "HostName", editBookingRequest.NewHost);
+            SetStringProperty(appointment, "Email", editBookingRequest.NewEmail);
+            SetStringProperty(appointment, "Phone", editBookingRequest.NewPhone);
+            SetStringProperty(appointment, "Impromptu", editBookingRequest.Impromptu.ToXmlString());
+            SetStringProperty(appointment, "MeetingStarted", editBookingRequest.MeetingStarted.ToXmlString());
+        }
+
+        private static void SetStringProperty(Appointment appointment, string name, string value)
+        {
+            if (value != null)
+            {
+                appointment.SetExtendedProperty(
+                    new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Appointment, name,
+                                                   MapiPropertyType.String), value);
+            }
+        }
     }
 }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="ExchangeCloudConnector.MvcApplication" Language="C#" %>
