@@ -285,8 +285,6 @@ namespace Microsoft.Exchange.WebServices.Data
             this.items = items;
         }
 
-        public int TotalCount => items.Count;
-
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -332,7 +330,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public Contact Contact { get; private set; }
     }
 
-    public class NameResolutionCollection : IEnumerable<NameResolution>
+    public class NameResolutionCollection
     {
         private readonly List<NameResolution> items;
 
@@ -343,8 +341,5 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public int Count => items.Count;
         public NameResolution this[int index] => items[index];
-
-        public IEnumerator<NameResolution> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
