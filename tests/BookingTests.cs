@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
+using ExchangeCloudConnector.Helpers;
+using ExchangeCloudConnector.Models;
+using Microsoft.Exchange.WebServices.Data;
 using Xunit;
 
 namespace ExchangeCloudConnector.Tests
@@ -68,6 +73,44 @@ namespace ExchangeCloudConnector.Tests
             var overlap = Add(Huddle, "20300305", "103000", "113000", "&purpose=Clash");
             Assert.Equal("1200", Site.Error(overlap));
             Assert.Single(Bookings(GetBookings(Huddle, "20300305")));
+        }
+
+        /// <summary>
+        /// The Exchange stand-in's directory, answering slowly enough for two lookups to meet.
+        /// </summary>
+        private class SlowDirectory : IExchangeService
+        {
+            private readonly ExchangeService service = new ExchangeService(ExchangeVersion.Exchange2010) { Url = new Uri("http://127.0.0.1:8411/EWS/Exchange.asmx"), Credentials = new WebCredentials("svc-rooms@contoso.example", "Room$Pass1") };
+            public int Lookups;
+
+            public NameResolutionCollection ResolveName(string name, ResolveNameSearchLocation location, bool returnContactDetails)
+            {
+                Interlocked.Increment(ref Lookups);
+                Thread.Sleep(500);
+                return service.ResolveName(name, location, returnContactDetails);
+            }
+
+            public IEnumerable<AppointmentWrapper> FindAppointments(FolderId folderId, CalendarView calendarView) { throw new NotSupportedException(); }
+            public IEnumerable<AppointmentWrapper> FindAppointments(FolderId folderId, ItemView itemView, SearchFilter searchFilter) { throw new NotSupportedException(); }
+            public void LoadServiceObject(ServiceObject serviceObject, IEnumerable<PropertyDefinitionBase> additionalProperties = null) { throw new NotSupportedException(); }
+            public void AutoDiscoverUrl() { throw new NotSupportedException(); }
+            public void LoadAppointment(AppointmentWrapper appointmentWrapper, IEnumerable<PropertyDefinitionBase> additionalProperties = null) { throw new NotSupportedException(); }
+            public AppointmentWrapper BindAppointment(ItemId itemId) { throw new NotSupportedException(); }
+            public void SetEwsServerUrl(string ewsServerUrl) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void RequestsResolvingOneHostTogetherShareTheCachedLookup()
+        {
+            ExchangeNameResolver.ClearCache();
+            var directory = new SlowDirectory();
+            var hosts = new ExchangeUser[2];
+            var requests = Enumerable.Range(0, 2).Select(i => new Thread(() => hosts[i] = new ExchangeNameResolver(directory).ResolveName("Carol Chen"))).ToArray();
+            Array.ForEach(requests, r => r.Start());
+            Array.ForEach(requests, r => r.Join());
+
+            Assert.Equal(1, directory.Lookups);
+            Assert.All(hosts, host => Assert.Equal("carol.chen@contoso.example", host.Mailbox.Address));
         }
 
         [Fact]

@@ -9,26 +9,32 @@ namespace ExchangeCloudConnector.Helpers
     {
         private readonly IExchangeService exchangeService;
         /// <summary>
-        /// Shared by all instances for the process lifetime until ClearCache; failed lookups are
-        /// not stored because the exception leaves before the assignment.
+        /// Shared by all instances for the process lifetime until ClearCache, under a lock on itself;
+        /// failed lookups are not stored because the exception leaves before the assignment.
         /// </summary>
         private static Dictionary<string, ExchangeUser> cache = new Dictionary<string, ExchangeUser>();
 
      
         public static void ClearCache()
         {
-            cache.Clear();
+            lock (cache)
+            {
+                cache.Clear();
+            }
 
         }
 
         private static ExchangeUser Memoize(string name, System.Func<string, ExchangeUser> func)
      
         {
-            if (!cache.ContainsKey(name))
+            lock (cache)
             {
-                cache[name] = func(name);
+                if (!cache.ContainsKey(name))
+                {
+                    cache[name] = func(name);
+                }
+                return cache[name];
             }
-            return cache[name];
 
         }
 

@@ -68,16 +68,20 @@ namespace ExchangeCloudConnector.Helpers
         {
             enableAutoDiscoverTracingIfConfigured();
 
-            // Redirects are followed only to absolute HTTPS URLs.
-            exchangeService.AutodiscoverUrl(siteConfiguration.UserName, (string validateRedirect) =>
+            try
             {
-                Uri redirectionUri;
-                return Uri.TryCreate(validateRedirect, UriKind.Absolute, out redirectionUri)
-                       && redirectionUri.Scheme == Uri.UriSchemeHttps;
-            });
-
-            // Not reached when autodiscovery throws, so tracing then stays on.
-            disableAutoDiscoverTracing();
+                // Redirects are followed only to absolute HTTPS URLs.
+                exchangeService.AutodiscoverUrl(siteConfiguration.UserName, (string validateRedirect) =>
+                {
+                    Uri redirectionUri;
+                    return Uri.TryCreate(validateRedirect, UriKind.Absolute, out redirectionUri)
+                           && redirectionUri.Scheme == Uri.UriSchemeHttps;
+                });
+            }
+            finally
+            {
+                disableAutoDiscoverTracing();
+            }
         }
 
         private void enableAutoDiscoverTracingIfConfigured()
