@@ -29,6 +29,6 @@ namespace ExchangeCloudConnector.ApiModels
 
 		public EmailAddress RoomEmail { get; set; }
 
-		public ApiFlag Impomptu { get; set; }
+		public ApiFlag Impromptu { get; set; }
 	}
 }

@@ -56,7 +56,7 @@ namespace ExchangeCloudConnector.Factories
             // Impromptu is always written, as its XML string form, whether or not it is set.
             appointment.SetExtendedProperty(
                 new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Appointment, "Impromptu",
-                                               MapiPropertyType.String), addBookingRequest.Impomptu.ToXmlString());
+                                               MapiPropertyType.String), addBookingRequest.Impromptu.ToXmlString());
 
             return new AppointmentWrapper
             {

@@ -26,7 +26,7 @@ namespace ExchangeCloudConnector.Factories
             AppointmentWrapper organizersAppointment = null;
             try
             {
-                organizersAppointment = exchangeDatasource.FindRelatedAppiontment(appointment, appointment.Organizer.Address);
+                organizersAppointment = exchangeDatasource.FindRelatedAppointment(appointment, appointment.Organizer.Address);
             }
             catch (Exception e)
             {

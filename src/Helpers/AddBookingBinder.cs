@@ -48,7 +48,7 @@ namespace ExchangeCloudConnector.Helpers
                                   Email = valueProvider.SafelyGetValue("email"),
                                   Phone = valueProvider.SafelyGetValue("phone"),
                                   RoomEmail = roomEmail,
-                                  Impomptu = impromptu.TryParse()
+                                  Impromptu = impromptu.TryParse()
                               };
             ((ApiController)controllerContext.Controller).TryValidateModel(request);
             return request;

@@ -87,7 +87,7 @@ namespace ExchangeCloudConnector.Helpers
         /// Finds the same meeting in another mailbox by matching its global object id, built from
         /// the hex ICalUid. Returns null when none is found or access fails.
         /// </summary>
-        public virtual AppointmentWrapper FindRelatedAppiontment(AppointmentWrapper appointmentWrapper, string mailbox)
+        public virtual AppointmentWrapper FindRelatedAppointment(AppointmentWrapper appointmentWrapper, string mailbox)
         {
             string bookingUID = GetObjectIdStringFromUid(appointmentWrapper.ICalUid);
 

@@ -26,14 +26,13 @@ namespace ExchangeCloudConnector.Helpers
 
         /// <summary>
         /// Any EWS failure is rethrown as CalendarAccessException, which callers such as
-        /// FindRelatedAppiontment rely on.
+        /// FindRelatedAppointment rely on.
         /// </summary>
         public IEnumerable<AppointmentWrapper> FindAppointments(FolderId folderId, CalendarView calendarView)
         {
             try
             {
-                var appointements = exchangeService.FindAppointments(folderId, calendarView).Map(x => new AppointmentWrapper(x));
-                return appointements;
+                return exchangeService.FindAppointments(folderId, calendarView).Map(x => new AppointmentWrapper(x));
 
             }
             catch(Exception ex)
@@ -48,8 +47,7 @@ namespace ExchangeCloudConnector.Helpers
             try
             {
                 // Each result is cast to Appointment, so the folder must hold only appointments.
-                var appointements = exchangeService.FindItems(folderId, filter, itemView).Map(x => new AppointmentWrapper((Appointment)x));
-                return appointements;
+                return exchangeService.FindItems(folderId, filter, itemView).Map(x => new AppointmentWrapper((Appointment)x));
 
             }
             catch (Exception ex)
