@@ -54,11 +54,11 @@ namespace ExchangeCloudConnector.Factories
         {
             var newConfiguration = new SiteConfiguration
                                        {
-                                           UserName = ine(siteConfigurationViewModel.Username, siteConfiguration.UserName),
-                                           Password = ine(siteConfigurationViewModel.Password, siteConfiguration.Password),
-                                           LicenseKey = ine(siteConfigurationViewModel.LicenseKey, siteConfiguration.LicenseKey),
+                                           UserName = PreferNonEmpty(siteConfigurationViewModel.Username, siteConfiguration.UserName),
+                                           Password = PreferNonEmpty(siteConfigurationViewModel.Password, siteConfiguration.Password),
+                                           LicenseKey = PreferNonEmpty(siteConfigurationViewModel.LicenseKey, siteConfiguration.LicenseKey),
                                            DemoKey = GenerateDemoKey(siteConfigurationViewModel, siteConfiguration),
-                                           EwsServerUrl = ine(siteConfigurationViewModel.EwsServerUrl, siteConfiguration.EwsServerUrl)
+                                           EwsServerUrl = PreferNonEmpty(siteConfigurationViewModel.EwsServerUrl, siteConfiguration.EwsServerUrl)
                                        };
             return newConfiguration;
         }
@@ -95,7 +95,7 @@ namespace ExchangeCloudConnector.Factories
             return licenseConfigurationValidation == LicenseKeyValidation.ValidDemo || licenseConfigurationValidation == LicenseKeyValidation.DemoExpired;
         }
 
-        private string ine(string preferred, string fallback)
+        private string PreferNonEmpty(string preferred, string fallback)
         {
             if (string.IsNullOrEmpty(preferred))
                 return fallback;

@@ -24,8 +24,8 @@ namespace ExchangeCloudConnector.Helpers
 
         public void OnException(ExceptionContext filterContext)
         {
-            var action = filterContext.RouteData.Route as UrlParameterRoute;
-            var errorResult = apiErrorResponseFactory.BuildExceptionResponse(filterContext.Exception, action, filterContext.RouteData.Values["action"] as string);
+            var route = filterContext.RouteData.Route as UrlParameterRoute;
+            var errorResult = apiErrorResponseFactory.BuildExceptionResponse(filterContext.Exception, route, filterContext.RouteData.Values["action"] as string);
             filterContext.Result = new XmlResult(errorResult);
             filterContext.ExceptionHandled = true;
             filterContext.HttpContext.Response.StatusCode = 200;

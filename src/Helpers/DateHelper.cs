@@ -125,18 +125,18 @@ namespace ExchangeCloudConnector.Helpers
                 }
                 if (timeZoneName != string.Empty)
                 {
-                    XPathNavigator ourIdentifier = null;
+                    XPathNavigator matchingZone = null;
                     foreach (XPathNavigator zone in navigator.Select("Languages/Language[@Name='English']/TimeZones/Zone"))
                     {
                         if (zone.GetAttribute("Name", "") == timeZoneName)
                         {
-                            ourIdentifier = zone.Clone();
+                            matchingZone = zone.Clone();
                             break;
                         }
                     }
-                    // When no zone matches, ourIdentifier is null and this throws, which the catch
+                    // When no zone matches, matchingZone is null and this throws, which the catch
                     // turns into InvalidTimeZoneException.
-                    timeZoneId = ourIdentifier.GetAttribute("Std", "");
+                    timeZoneId = matchingZone.GetAttribute("Std", "");
                 }
             }
             catch (Exception ex)

@@ -1,17 +1,16 @@
 using System;
 using Microsoft.Exchange.WebServices.Autodiscover;
+using ExchangeCloudConnector.Config;
 using Microsoft.Exchange.WebServices.Data;
 
 namespace ExchangeCloudConnector.Helpers
 {
-    using ExchangeConnectionParameter = ExchangeCloudConnector.Config.ConnectionInfo;
-
     public class ExchangeConnectionTester
     {
         private ExchangeService exchangeService;
-        private ExchangeConnectionParameter connectionInfo;
+        private ConnectionInfo connectionInfo;
 
-        public virtual void Configure(ExchangeConnectionParameter connectionInfo)
+        public virtual void Configure(ConnectionInfo connectionInfo)
         {
             this.connectionInfo = connectionInfo;
             exchangeService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);

@@ -125,13 +125,12 @@ namespace ExchangeCloudConnector.Helpers
         /// </summary>
         private static string GetObjectIdStringFromUid(string id)
         {
-            byte[] a = new byte[id.Length / 2];
+            byte[] bytes = new byte[id.Length / 2];
             for (int i = 0; i < id.Length / 2; i++)
             {
-                byte b = byte.Parse(id.Substring(i * 2, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
-                a[i] = b;
+                bytes[i] = byte.Parse(id.Substring(i * 2, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
             }
-            return Convert.ToBase64String(a);
+            return Convert.ToBase64String(bytes);
         }
 
     }

@@ -69,10 +69,10 @@ namespace ExchangeCloudConnector.Helpers
             try
             {
                 // Redirects are followed only to absolute HTTPS URLs.
-                exchangeService.AutodiscoverUrl(siteConfiguration.UserName, (string validateRedirect) =>
+                exchangeService.AutodiscoverUrl(siteConfiguration.UserName, (string redirectionUrl) =>
                 {
                     Uri redirectionUri;
-                    return Uri.TryCreate(validateRedirect, UriKind.Absolute, out redirectionUri)
+                    return Uri.TryCreate(redirectionUrl, UriKind.Absolute, out redirectionUri)
                            && redirectionUri.Scheme == Uri.UriSchemeHttps;
                 });
             }

@@ -5,12 +5,12 @@ namespace ExchangeCloudConnector.Helpers
     {
         public void Trace(string traceType, string traceMessage)
         {
-            CreateXMLTextFile(traceType, traceMessage.ToString());
+            WriteToDebugLog(traceType, traceMessage);
         }
         /// <summary>
         /// Trace output goes to the NLog debug log; no file is written.
         /// </summary>
-        private void CreateXMLTextFile(string traceType, string traceContent)
+        private void WriteToDebugLog(string traceType, string traceContent)
         {
             var logger = NLog.LogManager.GetCurrentClassLogger();
             logger.Debug(traceContent);
