@@ -12,10 +12,7 @@ namespace ExchangeCloudConnector.Config
 
         public string Serialize()
         {
-            var first =  @"<?xml version=""1.0""?>";
-	        var second = SerializeSection(null, "siteConfiguration", ConfigurationSaveMode.Full);
-
-            return first + second.Trim();
+            return @"<?xml version=""1.0""?>" + SerializeSection(null, "siteConfiguration", ConfigurationSaveMode.Full).Trim();
         }
 
         public override bool IsReadOnly()

@@ -69,9 +69,7 @@ namespace ExchangeCloudConnector.Factories
 				// The stored host name takes priority over the Exchange organiser name.
 				string name = appointment.HostName ?? appointment.Organizer.Name;
 
-				ApiModels.Attendee organizer = LookupOrganizer(name);
-
-				apiAttendees.Add(organizer);
+				apiAttendees.Add(LookupOrganizer(name));
 			}
 
     		return new AttendeesCollection

@@ -34,7 +34,7 @@ namespace ExchangeCloudConnector.Factories
             }
             var isConfidential = new [] { Sensitivity.Confidential, Sensitivity.Private }.Any(x => x == appointment.Sensitivity || (organizersAppointment != null && x == organizersAppointment.Sensitivity));
 
-            var booking = new Booking
+            return new Booking
                               {
                                   Purpose = appointment.Subject,
                                   StartDate = DateHelper.RoomWizardDate(appointment.Start, timeZone),
@@ -45,7 +45,7 @@ namespace ExchangeCloudConnector.Factories
                                   BookingCreationTime = DateHelper.RoomWizardTime(appointment.DateTimeCreated, timeZone),
                                   BookingModificationDate = DateHelper.RoomWizardDate(appointment.LastModifiedTime, timeZone),
                                   BookingModificationTime = DateHelper.RoomWizardTime(appointment.LastModifiedTime, timeZone),
-                                  BookingId = ((ServiceId)appointment.Id).UniqueId.EncodeBase64String(),
+                                  BookingId = appointment.Id.UniqueId.EncodeBase64String(),
                                   Confidential = isConfidential ? "yes" : "no",
                                   PasswordProtected = "no",
                                   Notes = appointment.Body != null ? appointment.Body.Text : string.Empty,
@@ -54,8 +54,6 @@ namespace ExchangeCloudConnector.Factories
                                   Impromptu = ApiFlagExtensions.TryParse(appointment.Impromptu),
                                   MeetingStarted = ApiFlagExtensions.TryParse(appointment.MeetingStarted)
                               };
-
-            return booking;
         }
 
         public virtual GetBookingsResult BuildBookingsResult(string roomId, string timeZone, IEnumerable<Booking> bookings)

@@ -52,7 +52,7 @@ namespace ExchangeCloudConnector.Factories
 
         public virtual SiteConfiguration MapFieldsToConfiguration(SiteConfigurationViewModel siteConfigurationViewModel, SiteConfiguration siteConfiguration)
         {
-            var newConfiguration = new SiteConfiguration
+            return new SiteConfiguration
                                        {
                                            UserName = PreferNonEmpty(siteConfigurationViewModel.Username, siteConfiguration.UserName),
                                            Password = PreferNonEmpty(siteConfigurationViewModel.Password, siteConfiguration.Password),
@@ -60,7 +60,6 @@ namespace ExchangeCloudConnector.Factories
                                            DemoKey = GenerateDemoKey(siteConfigurationViewModel, siteConfiguration),
                                            EwsServerUrl = PreferNonEmpty(siteConfigurationViewModel.EwsServerUrl, siteConfiguration.EwsServerUrl)
                                        };
-            return newConfiguration;
         }
 
         private string GenerateDemoKey(SiteConfigurationViewModel siteConfigurationViewModel, SiteConfiguration siteConfiguration)

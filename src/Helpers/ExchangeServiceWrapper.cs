@@ -100,7 +100,7 @@ namespace ExchangeCloudConnector.Helpers
             }
         }
 
-        public Microsoft.Exchange.WebServices.Data.NameResolutionCollection ResolveName(string name, ResolveNameSearchLocation resolveNameSearchLocation, bool returnContactDetails)
+        public NameResolutionCollection ResolveName(string name, ResolveNameSearchLocation resolveNameSearchLocation, bool returnContactDetails)
         {
             return exchangeService.ResolveName(name, resolveNameSearchLocation, returnContactDetails);
         }
@@ -113,8 +113,7 @@ namespace ExchangeCloudConnector.Helpers
 
         public AppointmentWrapper BindAppointment(ItemId itemId)
         {
-            var appointment = Appointment.Bind(exchangeService, itemId);
-            return new AppointmentWrapper(appointment);
+            return new AppointmentWrapper(Appointment.Bind(exchangeService, itemId));
              
         }
 

@@ -133,17 +133,14 @@ namespace Microsoft.Exchange.WebServices.Data
         internal Mailbox Mailbox { get; private set; }
     }
 
-    public abstract class ServiceId
-    {
-        public string UniqueId { get; protected set; }
-    }
-
-    public class ItemId : ServiceId
+    public class ItemId
     {
         public ItemId(string uniqueId)
         {
             UniqueId = uniqueId;
         }
+
+        public string UniqueId { get; private set; }
     }
 
     public abstract class PropertyDefinitionBase { }
