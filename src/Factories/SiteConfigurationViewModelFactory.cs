@@ -1,4 +1,5 @@
 using System;
+using ExchangeCloudConnector.ApiModels;
 using ExchangeCloudConnector.Config;
 using ExchangeCloudConnector.Helpers;
 using ExchangeCloudConnector.Models;
@@ -41,7 +42,7 @@ namespace ExchangeCloudConnector.Factories
                        {
                            CurrentLicenseKey = currentLicenseKey,
                            CurrentServiceUser = siteConfiguration.UserName,
-                           CurrentVersion = "1.1.12",
+                           CurrentVersion = AboutResult.VERSION,
                            Username = siteConfiguration.UserName,
                            LicenseKey = siteConfiguration.LicenseKey,
                            UseDemo = HasDemoKey(),
