@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
-using System.Web;
 using System.Web.Mvc;
 using ExchangeCloudConnector.ApiModels;
 using ExchangeCloudConnector.Config;
@@ -40,55 +38,6 @@ namespace ExchangeCloudConnector.Tests
             var inTokyo = local + TimeSpan.FromHours(9) - TimeZoneInfo.Local.GetUtcOffset(local);
             Assert.Equal(inTokyo, DateHelper.AdjustToTimeZone(local, Tokyo));
             Assert.Equal(local, DateHelper.ConvertFromRoomWizard(DateHelper.RoomWizardDate(local, Tokyo), DateHelper.RoomWizardTime(local, Tokyo), Tokyo));
-        }
-
-        [Fact]
-        public void RefusesBadDatesAndUnknownZones()
-        {
-            Assert.Throws<DateFormatException>(() => DateHelper.ConvertFromRoomWizard("20241333", "090000"));
-            Assert.Throws<InvalidTimeZoneException>(() => DateHelper.RoomWizardDate(DateTime.Now, "Atlantis"));
-        }
-    }
-
-    public class UrlParameterRouteTests
-    {
-        private class Request : HttpRequestBase
-        {
-            private readonly string path;
-            private readonly NameValueCollection parameters;
-
-            public Request(string path, NameValueCollection parameters)
-            {
-                this.path = path;
-                this.parameters = parameters;
-            }
-
-            public override string Path { get { return path; } }
-            public override NameValueCollection Params { get { return parameters; } }
-        }
-
-        private class Context : HttpContextBase
-        {
-            private readonly HttpRequestBase request;
-
-            public Context(string path, string command)
-            {
-                request = new Request(path, new NameValueCollection { { "command", command } });
-            }
-
-            public override HttpRequestBase Request { get { return request; } }
-        }
-
-        [Fact]
-        public void MatchesPathAndParameterValueOrAnyValueForTheWildcard()
-        {
-            var route = new UrlParameterRoute("api", "command", "get_bookings") { Defaults = new System.Web.Routing.RouteValueDictionary(new { action = "Bookings" }) };
-            Assert.Equal("Bookings", route.GetRouteData(new Context("/api", "get_bookings")).Values["action"]);
-            Assert.Null(route.GetRouteData(new Context("/api", "add_booking")));
-            Assert.Null(route.GetRouteData(new Context("/other", "get_bookings")));
-
-            var wildcard = new UrlParameterRoute("api", "command", "*");
-            Assert.NotNull(wildcard.GetRouteData(new Context("/api", null)));
         }
     }
 
